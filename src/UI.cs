@@ -99,9 +99,6 @@ public class UI : MonoBehaviour
 
         if (current_player <= 4)
         {
-            // Joining players fill Players in order regardless of which controller pressed A.
-            var player = Players[current_player - 1];
-
             for (int i = 1; i <= 4; ++i)
             {
                 var controllerName = string.Format("P{0}", i);
@@ -110,6 +107,9 @@ public class UI : MonoBehaviour
                 {
                     if (current_player > 4) break;
                     if (controller_assignment[i - 1] != null) continue;
+
+                    // Joining players fill Players in order regardless of which controller pressed A.
+                    var player = Players[current_player - 1];
 
                     player.SetActive(true);
                     player.GetComponent<Player>().Controller = i;
