@@ -279,7 +279,8 @@ public class GameTests {
     [Fact]
     public void PauseFreezesTheRidersUntilPressedAgain() {
 
-        Run("Pause", "");
+        // a held button acts once
+        Run("Pause", "Pause", "");
 
         Assert.Equal(GameManager.PauseState.START, Game.Paused);
 
