@@ -72,8 +72,7 @@ namespace UnityEngine {
         // active objects only
         public static Object[] FindObjectsOfType(Type type) {
 
-            return Engine.objects.Where(g => g.activeInHierarchy)
-                .SelectMany(g => g.components.Prepend<Object>(g)).Where(type.IsInstanceOfType).ToArray();
+            return Engine.objects.Where(g => g.activeInHierarchy && type.IsInstanceOfType(g)).ToArray();
         }
     }
 
