@@ -435,12 +435,10 @@ public class GameManager : MonoBehaviour {
         if (Paused == PauseState.PAUSED && Input.GetButtonDown("Quit")) {
 
             ResetLevel();
-        }
 
-        // Quit always exits the application, so the reset above only matters where
-        // Application.Quit has no effect, such as the editor.
-        if (Input.GetButtonDown("Quit")) {
+        } else if (Input.GetButtonDown("Quit")) {
 
+            // Quit outside a pause exits the application
             Application.Quit();
         }
 

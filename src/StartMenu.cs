@@ -21,13 +21,9 @@ public class StartMenu : MonoBehaviour
 
         if (current_player < 4)
         {
-            var player = Players[current_player];
-    
             for (int i = 1; i <= 4; ++i)
             {
                 var controllerName = string.Format("P{0}", i);
-
-                var controllerNameAfter = string.Format("P{0}", i + 1);
 
                 if (Input.GetButtonDown(controllerName + "-A"))
                 {
@@ -35,6 +31,8 @@ public class StartMenu : MonoBehaviour
                     // A controller that has already joined is skipped so one pad cannot take two
                     // slots.
                     if (controller_assignment[i-1] != null) continue;
+
+                    var player = Players[current_player];
 
                     player.SetActive(true);
                     player.GetComponent<Player>().Controller = i;
@@ -46,12 +44,11 @@ public class StartMenu : MonoBehaviour
 
                     startMenu.transform.Find("M_Start").gameObject.SetActive(true);
 
-                    startMenu.transform.Find(controllerName + "_join").gameObject.SetActive(false);
+                    startMenu.transform.Find(string.Format("P{0}_join", current_player)).gameObject.SetActive(false);
 
-                    // The join prompt for the next controller number is shown only while slots
-                    // remain.
+                    // The join prompt for the next slot is shown only while slots remain.
                     if(current_player < 4)
-                        startMenu.transform.Find(controllerNameAfter + "_join").gameObject.SetActive(true);
+                        startMenu.transform.Find(string.Format("P{0}_join", current_player + 1)).gameObject.SetActive(true);
                         
                 }
             }

@@ -301,14 +301,18 @@ public class GameTests {
     }
 
     [Fact]
-    public void QuitWhilePausedResetsTheLevelAndEndsTheRun() {
+    public void QuitWhilePausedGoesBackToTheTitleAndInPlayEndsTheRun() {
 
-        Run("P1-A", "P1-X", "", "Pause", "", "Quit", "P1-A", "");
+        Run("P1-A", "P1-X", "", "Pause", "", "Quit", "");
 
         Assert.Equal(GameManager.PauseState.START, Game.Paused);
-        Assert.Equal(6 * 0.02f, Time.time, 3);
+        Assert.Equal(7 * 0.02f, Time.time, 3);
         Shown(true, "P1_join");
         Shown(false, "Player_1");
+
+        Run("P1-A", "");
+
+        Shown(true, "Player_1");
 
         // in play Quit only ends the run
         Program.Load();
