@@ -238,7 +238,7 @@ public class GameManager : MonoBehaviour {
     /// Marks a player dead, records the shared score as theirs and hides them; when every
     /// registered player is dead the game moves to END.
     /// </summary>
-    public void LaLaLandPlayer(Player player) {
+    public void KillPlayer(Player player) {
 
         player.isDead = true;
 

@@ -119,7 +119,7 @@ public class Player : MonoBehaviour, IComparable<Player>
 
         if (collider.gameObject.tag == "Obstacle") {
 
-            GameManager.Instance.LaLaLandPlayer(this);
+            GameManager.Instance.KillPlayer(this);
         }
     }
 
@@ -133,7 +133,7 @@ public class Player : MonoBehaviour, IComparable<Player>
         // disable players that go off screen
         if (!spriteRenderer.isVisible) {
 
-            GameManager.Instance.LaLaLandPlayer(this);
+            GameManager.Instance.KillPlayer(this);
         }
     }
 
