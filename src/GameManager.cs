@@ -364,7 +364,7 @@ public class GameManager : MonoBehaviour {
         return SpawnObject(Instance.GetGameObject(type), name, parent, position);
     }
 
-    public static void DestoryObject(GameObject gameObject) {
+    public static void DestroyObject(GameObject gameObject) {
 
         Destroy(gameObject);
     }
@@ -389,9 +389,9 @@ public class GameManager : MonoBehaviour {
         players.Add(player);
     }
 
-    public void RegisterUI(UI THEFUCKINGUI) {
+    public void RegisterUI(UI ui) {
 
-        rootUI = THEFUCKINGUI;
+        rootUI = ui;
     }
 
     void Update() {
