@@ -116,22 +116,18 @@ public class UI : MonoBehaviour
 
                     controller_assignment[i - 1] = player.GetComponent<Player>();
 
-                    var controllerName2 = string.Format("P{0}", current_player);
-
-                    var controllerName3 = string.Format("P{0}", current_player + 1);
-
-                    GameObject startMenu = GameObject.Find("Start").gameObject;
+                    GameObject startMenu = GameObject.Find("Start");
 
                     startMenu.transform.Find("M_Start").gameObject.SetActive(true);
 
-                    startMenu.transform.Find(controllerName2 + "_join").gameObject.SetActive(false);
+                    startMenu.transform.Find(string.Format("P{0}_join", current_player)).gameObject.SetActive(false);
 
                     GameManager.Instance.RegisterPlayer(player.GetComponent<Player>());
 
                     // Increments the slot first, then shows the next join prompt only if a slot
                     // remains.
                     if ((current_player = current_player + 1) <= 4)
-                        startMenu.transform.Find(controllerName3 + "_join").gameObject.SetActive(true);
+                        startMenu.transform.Find(string.Format("P{0}_join", current_player)).gameObject.SetActive(true);
                 }
             }
         }
@@ -146,7 +142,7 @@ public class UI : MonoBehaviour
                 transform.Find("Start").gameObject.SetActive(false);
                 transform.Find("Forest").gameObject.SetActive(false);
 
-                Main_UI.transform.gameObject.SetActive(true);
+                Main_UI.gameObject.SetActive(true);
 
                 GameManager.Instance.StartBackgroundMusic();
 

@@ -98,11 +98,6 @@ namespace UnityEngine {
             get { return (Transform)components[0]; }
         }
 
-        public GameObject gameObject {
-
-            get { return this; }
-        }
-
         public bool activeInHierarchy {
 
             get { return activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
