@@ -10,7 +10,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// One test a job, through the scene that Program builds and its frame loop, fed lines of input.
+/// The game played through the scene that Program builds and its frame loop, fed lines of input.
 /// </summary>
 public class GameTests {
 
